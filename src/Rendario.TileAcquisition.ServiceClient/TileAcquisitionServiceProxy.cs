@@ -317,7 +317,8 @@ namespace Rendario.TileAcquisition.ServiceClient
         throw new ArgumentException("Unsupported binding", "remoteAddress");
       Outbound = new TileAcquisitionServiceClient(new InstanceContext(this), b, new EndpointAddress(remoteAddress));
       Outbound.ClientCredentials.Windows.AllowedImpersonationLevel = System.Security.Principal.TokenImpersonationLevel.Impersonation;
-      Outbound.Endpoint.Behaviors.Find<CallbackBehaviorAttribute>().MaxItemsInObjectGraph = Int32.MaxValue;
+      if (Outbound.Endpoint.Behaviors.Find<CallbackBehaviorAttribute>() != null)
+        Outbound.Endpoint.Behaviors.Find<CallbackBehaviorAttribute>().MaxItemsInObjectGraph = Int32.MaxValue;
     }
 
     public void OnCurrentActivityDescriptionChanged(ActivityDescriptionArgs args)

@@ -1,0 +1,11 @@
+namespace RENDARIO.Applications.Tiling.Interfaces
+{
+  public enum TileAcquisitionState
+  {
+    Idle,
+    Running,
+    Paused,
+    Stopped,
+    Completed
+  }
+}
