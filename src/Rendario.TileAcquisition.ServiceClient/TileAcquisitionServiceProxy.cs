@@ -96,30 +96,30 @@ namespace Rendario.TileAcquisition.ServiceClient
       }
     }
 
-    EventHandler<TileAcquiredEventArgs> tileAquired;
+    EventHandler<TileAcquiredEventArgs> tileAcquired;
     public event EventHandler<TileAcquiredEventArgs> TileAcquired
     {
       add
       {
-        EventHandler<TileAcquiredEventArgs> OriginalEventHandler = this.tileAquired;
+        EventHandler<TileAcquiredEventArgs> OriginalEventHandler = this.tileAcquired;
         EventHandler<TileAcquiredEventArgs> WishedEventHandler;
         do
         {
           WishedEventHandler = OriginalEventHandler;
           EventHandler<TileAcquiredEventArgs> NewEventHandler = (EventHandler<TileAcquiredEventArgs>)Delegate.Combine(WishedEventHandler, value);
-          OriginalEventHandler = Interlocked.CompareExchange(ref this.tileAquired, NewEventHandler, WishedEventHandler);
+          OriginalEventHandler = Interlocked.CompareExchange(ref this.tileAcquired, NewEventHandler, WishedEventHandler);
         }
         while (OriginalEventHandler != WishedEventHandler);
       }
       remove
       {
-        EventHandler<TileAcquiredEventArgs> OriginalEventHandler = this.tileAquired;
+        EventHandler<TileAcquiredEventArgs> OriginalEventHandler = this.tileAcquired;
         EventHandler<TileAcquiredEventArgs> WishedEventHandler;
         do
         {
           WishedEventHandler = OriginalEventHandler;
           EventHandler<TileAcquiredEventArgs> NewEventHandler = (EventHandler<TileAcquiredEventArgs>)Delegate.Remove(WishedEventHandler, value);
-          OriginalEventHandler = Interlocked.CompareExchange(ref this.tileAquired, NewEventHandler, WishedEventHandler);
+          OriginalEventHandler = Interlocked.CompareExchange(ref this.tileAcquired, NewEventHandler, WishedEventHandler);
         }
         while (OriginalEventHandler != WishedEventHandler);
       }
@@ -367,7 +367,7 @@ namespace Rendario.TileAcquisition.ServiceClient
 
     public void OnTileAcquired(TileAcquiredArgs args)
     {
-      var ta = tileAquired;
+      var ta = tileAcquired;
       if (ta != null)
         ta(this, new TileAcquiredEventArgs()
         {
